@@ -184,7 +184,7 @@ namespace Seagull.Security
             {
                 if (!_cacheSD.ContainsKey(application))
                 {
-                    SecurityXmlDoc xmld = SecurityManager.CachedDoc;
+                    SecurityXmlDoc xmld = SecurityDocCache.CachedDoc;
                     SecurityBase sd = new SecurityBase();
 
                     // All allow entries are added before any deny entries. Users with no domain

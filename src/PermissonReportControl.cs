@@ -229,11 +229,11 @@ namespace Seagull.Security
                 {
                     ReportRecord record = row.Record;
                     SecurityPermission permission = (SecurityPermission)record.Tag;
-                    if (SecurityManager.GetSecurityApplication(permission) == application)
+                    if (EffectivePermissionsManager.GetSecurityApplication(permission) == application)
                     {
                         if (record[columnIndex].Checked)
                         {
-                            permissions |= SecurityManager.GetPermissionBit(permission);
+                            permissions |= EffectivePermissionsManager.GetPermissionBit(permission);
                         }
                     }
                 }
@@ -259,9 +259,9 @@ namespace Seagull.Security
                 if (!row.GroupRow)
                 {
                     SecurityPermission permission = (SecurityPermission)row.Record.Tag;
-                    if (SecurityManager.GetSecurityApplication(permission) == application)
+                    if (EffectivePermissionsManager.GetSecurityApplication(permission) == application)
                     {
-                        UInt32 bit = SecurityManager.GetPermissionBit(permission);
+                        UInt32 bit = EffectivePermissionsManager.GetPermissionBit(permission);
 
                         // The effective rights column shows an icon instead of a checkbox. The ids
                         // must already be registered by AddEffectiveRightsIcons. Any exception
@@ -380,7 +380,7 @@ namespace Seagull.Security
                 item.HasCheckbox = true;
                 item.Editable = true;
                 record.AddItem(action);
-                SecurityApplication application = SecurityManager.GetSecurityApplication(permission);
+                SecurityApplication application = EffectivePermissionsManager.GetSecurityApplication(permission);
                 string applicationStr = SecurityPermissions.ApplicationMap[application];
                 ReportRecordItem group = record.AddItem(applicationStr);
                 // This group caption is the application name. GroupsOrder on the application

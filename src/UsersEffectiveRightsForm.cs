@@ -177,7 +177,7 @@ namespace Seagull.Security
                 // for one application give 0x5.
                 foreach (SecurityPermission securityPermission in effectivePermsList)
 				{
-					permissionsDict[SecurityManager.GetSecurityApplication(securityPermission)] |= SecurityManager.GetPermissionBit(securityPermission);
+					permissionsDict[EffectivePermissionsManager.GetSecurityApplication(securityPermission)] |= EffectivePermissionsManager.GetPermissionBit(securityPermission);
 				}
 
                 foreach (SecurityApplication securityApplication in permissionsDict.Keys)

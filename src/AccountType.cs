@@ -1,0 +1,9 @@
+namespace Seagull.Security
+{
+    internal enum AccountType
+    {
+        User,
+        Group,
+        Computer
+    }
+}
