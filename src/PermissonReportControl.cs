@@ -575,6 +575,7 @@ namespace Seagull.Security
                     switch (info.ht)
                     {
                         case XTPReportHitTestInfoCode.xtpReportHitTestGroup:
+                        case XTPReportHitTestInfoCode.xtpReportHitTestItem:
                             // A click on empty space has no application. Only the all-applications
                             // section of the menu is built.
                             if (info.Row == null)
