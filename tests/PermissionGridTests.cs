@@ -40,33 +40,17 @@ namespace Seagull.Security.Tests
 
         private void Mouse(int x, int y, MouseButtons button)
         {
-            Ui.Call(_grid, "OnMouseDown", new MouseEventArgs(button, 1, x, y, 0));
+            Ui.Mouse(_grid, x, y, button);
         }
 
-        /// <summary>
-        /// Clicks the box of a permission's row in the given column, at the place the grid shows it.
-        /// </summary>
         private void Click(SecurityPermission permission, int column)
         {
-            int x = 0;
-            for (int i = 0; i < column; i++)
-            {
-                x += _grid.Columns.get_Column(i).Visible ? _grid.Columns.get_Column(i).Width : 0;
-            }
-            Mouse(x + 5, RowY(row => !row.GroupRow && (SecurityPermission)row.Record.Tag == permission), MouseButtons.Left);
+            Ui.ClickBox(_control, permission, column);
         }
 
         private int RowY(Predicate<ReportRow> match)
         {
-            for (int y = 0; y < _grid.Height; y += 4)
-            {
-                ReportHitTestInfo info = _grid.HitTest(10, y);
-                if (info.Row != null && match(info.Row))
-                {
-                    return y;
-                }
-            }
-            throw new ArgumentException("row not shown");
+            return Ui.RowY(_grid, match);
         }
 
         /// <summary>

@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
+using AxXtremeReportControl;
+using XtremeReportControl;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -37,6 +39,38 @@ namespace Seagull.Security.Tests
         public static void Click(object owner, string buttonName)
         {
             Get<Button>(owner, buttonName).PerformClick();
+        }
+
+        public static void Mouse(AxReportControl grid, int x, int y, MouseButtons button)
+        {
+            Call(grid, "OnMouseDown", new MouseEventArgs(button, 1, x, y, 0));
+        }
+
+        /// <summary>
+        /// Clicks the box of a permission's row in the given column, at the place the grid shows it.
+        /// </summary>
+        public static void ClickBox(PermissonReportControl control, SecurityPermission permission, int column)
+        {
+            AxReportControl grid = Get<AxReportControl>(control, "reportControl");
+            int x = 0;
+            for (int i = 0; i < column; i++)
+            {
+                x += grid.Columns.get_Column(i).Visible ? grid.Columns.get_Column(i).Width : 0;
+            }
+            Mouse(grid, x + 5, RowY(grid, row => !row.GroupRow && (SecurityPermission)row.Record.Tag == permission), MouseButtons.Left);
+        }
+
+        public static int RowY(AxReportControl grid, Predicate<ReportRow> match)
+        {
+            for (int y = 0; y < grid.Height; y += 4)
+            {
+                ReportHitTestInfo info = grid.HitTest(10, y);
+                if (info.Row != null && match(info.Row))
+                {
+                    return y;
+                }
+            }
+            throw new ArgumentException("row not shown");
         }
 
         /// <summary>
