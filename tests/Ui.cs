@@ -80,7 +80,7 @@ namespace Seagull.Security.Tests
         public static Pending When(string typeName, Action<Form> answer)
         {
             Pending pending = new Pending();
-            Timer timer = new Timer();
+            Timer timer = pending.Timer;
             timer.Interval = 100;
             timer.Tick += delegate
             {
@@ -116,11 +116,11 @@ namespace Seagull.Security.Tests
             pending = When("MessageBoxForm", box =>
             {
                 pending.Text = Text(box);
-                foreach (Control control in box.Controls)
+                foreach (Button control in Get<Button[]>(box, "buttons"))
                 {
-                    if (control is Button && control.Text.Replace("&", "") == button)
+                    if (control != null && control.Text.Replace("&", "") == button)
                     {
-                        ((Button)control).PerformClick();
+                        control.PerformClick();
                         return;
                     }
                 }
@@ -131,8 +131,7 @@ namespace Seagull.Security.Tests
 
         private static string Text(Control control)
         {
-            string text = Get<string>(control, "msgbox_text");
-            return text;
+            return Get<string>(control, "msgbox_text");
         }
 
         /// <summary>
@@ -152,10 +151,12 @@ namespace Seagull.Security.Tests
             public bool Seen;
             public string Text;
             public Exception Error;
+            public Timer Timer = new Timer();
 
             public void Check()
             {
                 Application.DoEvents();
+                Timer.Stop();
                 if (Error != null)
                 {
                     throw new Exception("While answering a dialog", Error);
