@@ -74,6 +74,7 @@ namespace Seagull.Security
             StringWriter text = new StringWriter();
             XmlWriterSettings settings = new XmlWriterSettings();
             settings.Indent = true;
+            settings.OmitXmlDeclaration = true;
             using (XmlWriter writer = XmlWriter.Create(text, settings))
             {
                 writer.WriteStartElement("SecurityXml");
