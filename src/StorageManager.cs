@@ -14,8 +14,8 @@ namespace Seagull.Security
         {
             get
             {
-                return Path.Combine(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                    "Seagull Scientific"), "Security Center"), "SecuritySettings.xml");
+                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+                    "Seagull Scientific", "Security Center", "SecuritySettings.xml");
             }
         }
 

@@ -38,27 +38,12 @@ namespace Seagull.Security.Tests
             return _control.GetPermissions(application, column);
         }
 
-        private void Mouse(int x, int y, MouseButtons button)
-        {
-            Ui.Mouse(_grid, x, y, button);
-        }
-
-        private void Click(SecurityPermission permission, int column)
-        {
-            Ui.ClickBox(_control, permission, column);
-        }
-
-        private int RowY(Predicate<ReportRow> match)
-        {
-            return Ui.RowY(_grid, match);
-        }
-
         /// <summary>
         /// Right-clicks at y, then clicks the menu item with the given text in the section named.
         /// </summary>
         private List<string> Menu(int y, string section, string item)
         {
-            Mouse(10, y, MouseButtons.Right);
+            Ui.Mouse(_grid, 10, y, MouseButtons.Right);
             ContextMenuStrip menu = Ui.Get<ContextMenuStrip>(_control, "contextMenu");
             List<string> texts = new List<string>();
             string current = null;
@@ -82,28 +67,28 @@ namespace Seagull.Security.Tests
 
         private int GroupY(string caption)
         {
-            return RowY(row => row.GroupRow && row.Caption == caption);
+            return Ui.RowY(_grid, row => row.GroupRow && row.Caption == caption);
         }
 
         [Fact]
         public void LinkedPermissionsFollowAndAllowDenyStayExclusive()
         {
-            Click(SecurityPermission.DesignerSaveDocuments, Deny);
+            Ui.ClickBox(_control, SecurityPermission.DesignerSaveDocuments, Deny);
             Assert.Equal(8u, Get(SecurityApplication.Designer, Deny));
 
             // Allowing Save clears its deny and allows Modify and Open, which Save needs.
-            Click(SecurityPermission.DesignerSaveDocuments, Allow);
+            Ui.ClickBox(_control, SecurityPermission.DesignerSaveDocuments, Allow);
             Assert.Equal(1u + 4 + 8, Get(SecurityApplication.Designer, Allow));
             Assert.Equal(0u, Get(SecurityApplication.Designer, Deny));
             Assert.Equal(2, _itemChecked);
 
             // Clearing Open clears what needs it.
-            Click(SecurityPermission.DesignerOpenDocuments, Allow);
+            Ui.ClickBox(_control, SecurityPermission.DesignerOpenDocuments, Allow);
             Assert.Equal(0u, Get(SecurityApplication.Designer, Allow));
 
             // Denying Open denies Modify and Save too, and clears their allow boxes.
-            Click(SecurityPermission.DesignerModifyDocuments, Allow);
-            Click(SecurityPermission.DesignerOpenDocuments, Deny);
+            Ui.ClickBox(_control, SecurityPermission.DesignerModifyDocuments, Allow);
+            Ui.ClickBox(_control, SecurityPermission.DesignerOpenDocuments, Deny);
             Assert.Equal(0u, Get(SecurityApplication.Designer, Allow));
             Assert.Equal(1u + 4 + 8, Get(SecurityApplication.Designer, Deny));
             Assert.Equal(0u, Get(SecurityApplication.Printing, Allow) | Get(SecurityApplication.Printing, Deny));
@@ -119,7 +104,7 @@ namespace Seagull.Security.Tests
             Assert.Equal(0u, Get(SecurityApplication.Designer, Allow));
 
             // An item row stands for its application.
-            Menu(RowY(row => !row.GroupRow && (SecurityPermission)row.Record.Tag == SecurityPermission.DesignerPrintDocuments), "Designer only", "&Deny All");
+            Menu(Ui.RowY(_grid, row => !row.GroupRow && (SecurityPermission)row.Record.Tag == SecurityPermission.DesignerPrintDocuments), "Designer only", "&Deny All");
             Assert.Equal(15u, Get(SecurityApplication.Designer, Deny));
             Assert.Equal(3u, Get(SecurityApplication.Printing, Allow));
 

@@ -115,7 +115,7 @@ namespace Seagull.Security.Tests
             Pending pending = null;
             pending = When("MessageBoxForm", box =>
             {
-                pending.Text = Text(box);
+                pending.Text = Get<string>(box, "msgbox_text");
                 foreach (Button control in Get<Button[]>(box, "buttons"))
                 {
                     if (control != null && control.Text.Replace("&", "") == button)
@@ -127,11 +127,6 @@ namespace Seagull.Security.Tests
                 box.Close();
             });
             return pending;
-        }
-
-        private static string Text(Control control)
-        {
-            return Get<string>(control, "msgbox_text");
         }
 
         /// <summary>
