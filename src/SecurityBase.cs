@@ -54,10 +54,12 @@ namespace Seagull.Security
             return GetEffectiveRights(keys);
         }
 
+        /// <summary>
+        /// Holds nothing to release: the entries stay readable, since a poller may still be
+        /// reading them while the owner drops its descriptors.
+        /// </summary>
         public void Dispose()
         {
-            _allow.Clear();
-            _deny.Clear();
         }
 
         private uint GetEffectiveRights(List<string> keys)
