@@ -49,8 +49,9 @@ namespace Seagull.Security
                     _cacheFileLastUpdate = SecurityDocCache.CachedDocLastUpdateTime;
                 }
 
-                // Entries are updated in place and never removed. The key collections are not
-                // modified while being enumerated here.
+                // Entries are updated in place and never removed. The pass holds the lock the
+                // adders hold, so the key collections are not modified while being enumerated here.
+                lock (_cacheSD)
                 foreach (SecurityApplication app in _applicationPermissions.Keys)
                 {
                     Hashtable ht = _applicationPermissions[app] as Hashtable;

@@ -305,6 +305,7 @@ namespace Seagull.Security
                     row.Record[Seagull.Security.PermissonReportControl.ColumnIndex.EffectiveRights].Icon = 0;
                 }
             }
+            _populate = true;
         }
 
         #endregion PUBLIC METHODS //////////////////////////////////////////////

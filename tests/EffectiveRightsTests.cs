@@ -105,10 +105,41 @@ namespace Seagull.Security.Tests
                 manager.HasPermissions("postgres", false, All).ToArray());
         }
 
+        [Fact]
+        public void PollerPassesOverTheCacheWhileCallersAddToIt()
+        {
+            SecurityXmlDoc doc = SaveRights(1 | 4);
+            SecurityManager manager = new SecurityManager();
+            List<SecurityPermission> open = new List<SecurityPermission> { SecurityPermission.DesignerOpenDocuments };
+            int next = 0;
+            for (; next < 2000; next++)
+            {
+                Assert.Empty(manager.HasPermissions("S-1-5-21-7-7-7-" + next, true, open));
+            }
+
+            // Everyone may now open documents. The poller's forced pass recomputes every cached
+            // SID while new ones keep arriving.
+            doc.UserRights["Everyone"].Application[SecurityApplication.Designer].Allow = 1;
+            StorageManager.Save(doc);
+            SecurityDocCache.Refresh(RefreshCondition.Always);
+            DateTime end = DateTime.Now.AddSeconds(15);
+            while (manager.HasPermissions("S-1-5-21-7-7-7-0", true, open).Count == 0 && DateTime.Now < end)
+            {
+                manager.HasPermissions("S-1-5-21-7-7-7-" + next++, true, open);
+                Thread.Sleep(1);
+            }
+            Assert.Equal(open, manager.HasPermissions("S-1-5-21-7-7-7-0", true, open));
+            Assert.Equal(open, manager.HasPermissions("S-1-5-21-7-7-7-" + next, true, open));
+        }
+
+        private static AxReportControl Grid(Form dialog)
+        {
+            return Ui.Get<AxReportControl>(Ui.Get<PermissonReportControl>(dialog, "effectiveRightsReportControl"), "reportControl");
+        }
+
         private static int[] Icons(Form dialog)
         {
-            PermissonReportControl report = Ui.Get<PermissonReportControl>(dialog, "effectiveRightsReportControl");
-            return Ui.Get<AxReportControl>(report, "reportControl").Records.Cast<ReportRecord>()
+            return Grid(dialog).Records.Cast<ReportRecord>()
                 .Select(record => record[PermissonReportControl.ColumnIndex.EffectiveRights].Icon).ToArray();
         }
 
@@ -118,6 +149,7 @@ namespace Seagull.Security.Tests
             SaveRights(1 | 4);
             int[] shown = null;
             int[] unknown = null;
+            bool repopulated = false;
             using (SecurityCenterForm form = new SecurityCenterForm(StorageManager.GetSecurityXmlDocument(), Licensing.Edition))
             {
                 form.Show();
@@ -126,10 +158,13 @@ namespace Seagull.Security.Tests
                 Ui.Pending dialog = Ui.When("UsersEffectiveRightsForm", rights =>
                 {
                     shown = Icons(rights);
+                    ReportRow first = Grid(rights).Rows.get_Row(0);
                     ComboBox name = Ui.Get<ComboBox>(rights, "groupUserNameComboBox");
                     name.Text = "no-such-account";
                     Ui.Call(rights, "groupUserNameComboBox_Leave", name, EventArgs.Empty);
                     unknown = Icons(rights);
+                    // The cleared column is shown: the grid was populated again.
+                    repopulated = first != Grid(rights).Rows.get_Row(0);
                     Ui.Click(rights, "closeButton");
                 });
                 Ui.Click(page, "buttonEffectiveRights");
@@ -138,6 +173,7 @@ namespace Seagull.Security.Tests
             // 2 is the allow icon and 1 the deny icon: open and print documents are allowed.
             Assert.Equal(new[] { 2, 2, 1, 1, 1, 1 }, shown);
             Assert.Equal(new[] { 0, 0, 0, 0, 0, 0 }, unknown);
+            Assert.True(repopulated);
         }
     }
 }
