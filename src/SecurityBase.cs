@@ -55,8 +55,7 @@ namespace Seagull.Security
         }
 
         /// <summary>
-        /// Holds nothing to release: the entries stay readable, since a poller may still be
-        /// reading them while the owner drops its descriptors.
+        /// Holds nothing to release: the entries are managed lists.
         /// </summary>
         public void Dispose()
         {
