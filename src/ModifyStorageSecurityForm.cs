@@ -216,8 +216,8 @@ namespace Seagull.Security
 			_initialSharedFileDir = key.GetValue("Shared File Directory") as string;
 			if (string.IsNullOrEmpty(_initialSharedFileDir))
 			{
-				// Falls back to the local file path when no folder has been saved.
-				_initialSharedFileDir = StorageManager.LocalFile;
+				// Falls back to the local file's folder when no folder has been saved.
+				_initialSharedFileDir = System.IO.Path.GetDirectoryName(StorageManager.LocalFile);
 			}
             openFileDialog.InitialDirectory = _initialSharedFileDir;
             if (openFileDialog.ShowDialog() == DialogResult.OK)
@@ -228,6 +228,8 @@ namespace Seagull.Security
             	key.SetValue("Shared File Directory", _initialSharedFileDir);
                 textBoxSharedFileName.Text = openFileDialog.FileName;
             }
+            key.Close();
+            openFileDialog.Dispose();
 		}
 
 		private void checkBoxEnableSecurity_CheckedChanged(object sender, EventArgs e)
@@ -390,6 +392,9 @@ namespace Seagull.Security
 					{
 						return false;
 					}
+					// As for a shared file, the imported rules take this dialog's storage choices.
+					doc.Security.SecurityEnabled = true;
+					doc.SecurityStorage.Method = "Database";
 					if (errorHandlingDenyRadioButton.Checked)
 					{
 						doc.SecurityStorage.ErrorHandling = "Deny_All";

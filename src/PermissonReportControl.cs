@@ -70,7 +70,7 @@ namespace Seagull.Security
         public int ActionColumnWidth
         {
             get { return _actionColumnWidth; }
-            set { _actionColumnWidth = value; }
+            set { _actionColumnWidth = value; _columnAction.Width = value; }
         }
 
         public bool ShowContextMenu

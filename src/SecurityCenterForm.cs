@@ -95,25 +95,34 @@ namespace Seagull.Security
         {
             ModifyStorageSecurityForm form = new ModifyStorageSecurityForm(false, this._edition);
             form.DataIn(this, this._xmlDoc);
-            // When security has been switched off, the change is saved at once and the dialog
-            // closes with OK instead of leaving the other tabs open.
+            // When security has been switched off, the change is saved at once and, unless the save
+            // fails and leaves it pending, the dialog closes with OK instead of leaving the other
+            // tabs open.
             if (form.ShowDialog(this) == DialogResult.OK)
             {
                 this.OnModified();
                 if (!this._xmlDoc.Security.SecurityEnabled)
                 {
                     this.Apply();
-                    base.DialogResult = DialogResult.OK;
-                    base.Close();
+                    if (this._newHashCode == this._oldHashCode)
+                    {
+                        base.DialogResult = DialogResult.OK;
+                        base.Close();
+                    }
                 }
             }
+            form.Dispose();
         }
 
         private void buttonOK_Click(object sender, EventArgs e)
         {
-            // buttonOK.DialogResult is OK, so the form closes after this handler runs whatever
-            // Apply reports.
+            // The form closes with OK once Apply has saved the change, or had none to save. A
+            // failed save leaves the change pending and the form open.
             this.Apply();
+            if (this._newHashCode == this._oldHashCode)
+            {
+                base.DialogResult = DialogResult.OK;
+            }
         }
 
         private void ConfigurationForm_Load(object sender, EventArgs e)
@@ -256,7 +265,6 @@ namespace Seagull.Security
             this.buttonApply.UseVisualStyleBackColor = true;
             this.buttonApply.Click += new EventHandler(this.buttonApply_Click);
             resources.ApplyResources(this.buttonOK, "buttonOK");
-            this.buttonOK.DialogResult = DialogResult.OK;
             this.buttonOK.Name = "buttonOK";
             this.buttonOK.UseVisualStyleBackColor = true;
             this.buttonOK.Click += new EventHandler(this.buttonOK_Click);

@@ -96,11 +96,13 @@ namespace Seagull.Security
                         // runs to the end.
                         if (_autoCompleteWorker.CancellationPending)
                         {
+                            e.Cancel = true;
                             return;
                         }
                         _autoCompleteUserList.Add(userAccount.Name);
                         // Directory accounts are added first, so when a local account has the same
-                        // name, the directory SID entry wins.
+                        // name, the directory SID entry wins. The map is shared with the UI thread.
+                        lock (_userNameToLookupValueCollection)
                         if (!_userNameToLookupValueCollection.ContainsKey(userAccount.Name))
                         {
                             _userNameToLookupValueCollection.Add(userAccount.Name, new AccountInfo(userAccount.SID, true));
@@ -113,6 +115,7 @@ namespace Seagull.Security
                 foreach (UserAccount userAccount in LocalAccountManager.Find(""))
                 {
                     _autoCompleteUserList.Add(userAccount.Name);
+                    lock (_userNameToLookupValueCollection)
                     if (!_userNameToLookupValueCollection.ContainsKey(userAccount.Name))
                     {
                         _userNameToLookupValueCollection.Add(userAccount.Name, new AccountInfo(userAccount.Name, false));
@@ -162,7 +165,9 @@ namespace Seagull.Security
 					permissions.Add(securityPermission);
 				}
 
-				AccountInfo accountInfo = _userNameToLookupValueCollection[user];
+				AccountInfo accountInfo;
+				lock (_userNameToLookupValueCollection)
+				accountInfo = _userNameToLookupValueCollection[user];
 				List<SecurityPermission> effectivePermsList = _securityMan.HasPermissions(accountInfo.LookupValue, accountInfo.BySID, permissions) as List<SecurityPermission>;
 
 				Dictionary<SecurityApplication, uint> permissionsDict = new Dictionary<SecurityApplication, uint>();
@@ -211,6 +216,7 @@ namespace Seagull.Security
 			// is left unchanged.
 			try
 			{
+				lock (_userNameToLookupValueCollection)
 				_userNameToLookupValueCollection.Add(name, new AccountInfo(lookupValue, bySID));
 				groupUserNameComboBox.Items.Add(name);
 			}
@@ -239,7 +245,11 @@ namespace Seagull.Security
 				// MultiSelect is off, so only the first account is used.
 				UserAccount account = addSecurityGroupForm.SelectedAccounts[0];
 				groupUserNameComboBox.Text = account.Name;
-				groupUserNameComboBox.Items.Add(account.Name);
+				if (!groupUserNameComboBox.Items.Contains(account.Name))
+				{
+					groupUserNameComboBox.Items.Add(account.Name);
+				}
+				lock (_userNameToLookupValueCollection)
 				if (!_userNameToLookupValueCollection.ContainsKey(account.Name))
 				{
 					// Accounts without a SID are looked up by logon name instead.

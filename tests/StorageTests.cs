@@ -22,6 +22,10 @@ namespace Seagull.Security.Tests
         public void Dispose()
         {
             Directory.Delete(_folder, true);
+            if (Directory.Exists(StorageManager.LocalFile))
+            {
+                Directory.Delete(StorageManager.LocalFile);
+            }
         }
 
         private string Shared
@@ -161,7 +165,11 @@ namespace Seagull.Security.Tests
             StorageManager.Save(doc);
             using (SecurityCenterForm form = new SecurityCenterForm(StorageManager.GetSecurityXmlDocument(), Licensing.Edition))
             {
+                // While the local file can't be written, neither path closes the Security Center.
+                File.Delete(StorageManager.LocalFile);
+                Directory.CreateDirectory(StorageManager.LocalFile);
                 Ui.Pending storage = null;
+                Ui.Pending retry = null;
                 Ui.Pending center = Ui.When("SecurityCenterForm", shown =>
                 {
                     storage = Ui.When("ModifyStorageSecurityForm", dialog =>
@@ -169,11 +177,22 @@ namespace Seagull.Security.Tests
                         Ui.Get<CheckBox>(dialog, "checkBoxEnableSecurity").Checked = false;
                         Ui.Click(dialog, "buttonOK");
                     });
+                    Ui.Pending error = Ui.Answer("OK");
                     Ui.Click(shown, "buttonModifySecurityStorage");
+                    error.Check();
+                    error = Ui.Answer("OK");
+                    Ui.Click(shown, "buttonOK");
+                    error.Check();
+                    retry = Ui.When("SecurityCenterForm", again =>
+                    {
+                        Directory.Delete(StorageManager.LocalFile);
+                        Ui.Click(again, "buttonOK");
+                    });
                 });
                 Assert.Equal(DialogResult.OK, form.ShowDialog());
                 center.Check();
                 storage.Check();
+                retry.Check();
             }
             SecurityXmlDoc read = StorageManager.GetSecurityXmlFile(StorageManager.LocalFile, ref Unused);
             Assert.False(read.Security.SecurityEnabled);
@@ -236,8 +255,10 @@ namespace Seagull.Security.Tests
                 StorageManager.Save(dialog.XmlDoc);
             }
 
-            // Started afresh, the settings come from the database.
+            // Started afresh, the settings come from the database, where they may name another
+            // method; the takeover gives them the dialog's.
             File.Delete(StorageManager.LocalFile);
+            SystemDatabase.Save(RootMayPrint());
             using (ModifyStorageSecurityForm dialog = new ModifyStorageSecurityForm(false, BtEdition.Professional))
             {
                 Assert.Contains("already holds security settings", ChooseDatabase(dialog, StorageManager.GetSecurityXmlDocument(), ConnectionString, "Yes"));
