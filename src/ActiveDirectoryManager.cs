@@ -22,42 +22,42 @@ namespace Seagull.Security
         private static void AddUserAccount(ref List<UserAccount> accountList, SearchResult searchResult, AccountType acctType)
         {
             // A property the result lacks comes back as an empty string, not null.
-            string property = GetProperty(searchResult, _displaynameProperty);
-            string str2 = GetProperty(searchResult, _cnProperty);
-            string str3 = GetProperty(searchResult, _samaccountnameProperty);
-            string str4 = GetProperty(searchResult, _userprincipalnameProperty);
-            byte[] buffer = searchResult.Properties[_objectsidProperty][0] as byte[];
-            string str5 = GetProperty(searchResult, _canonicalnameProperty);
+            string displayName = GetProperty(searchResult, _displaynameProperty);
+            string cn = GetProperty(searchResult, _cnProperty);
+            string samAccountName = GetProperty(searchResult, _samaccountnameProperty);
+            string userPrincipalName = GetProperty(searchResult, _userprincipalnameProperty);
+            byte[] sid = searchResult.Properties[_objectsidProperty][0] as byte[];
+            string canonicalName = GetProperty(searchResult, _canonicalnameProperty);
             UserAccount item = new UserAccount();
             // displayname is preferred, then cn. If both are empty, Name keeps its empty default.
-            if (!string.IsNullOrEmpty(property))
+            if (!string.IsNullOrEmpty(displayName))
             {
-                item.Name = property;
+                item.Name = displayName;
             }
-            else if (!string.IsNullOrEmpty(str2))
+            else if (!string.IsNullOrEmpty(cn))
             {
-                item.Name = str2;
+                item.Name = cn;
             }
-            if (!string.IsNullOrEmpty(str3))
+            if (!string.IsNullOrEmpty(samAccountName))
             {
-                item.LogonName = str3;
+                item.LogonName = samAccountName;
             }
             // Only the user search loads userprincipalname, so groups and computers keep an empty
             // Caption.
-            if (!string.IsNullOrEmpty(str4))
+            if (!string.IsNullOrEmpty(userPrincipalName))
             {
-                item.Caption = str4;
+                item.Caption = userPrincipalName;
             }
-            if (!string.IsNullOrEmpty(str5))
+            if (!string.IsNullOrEmpty(canonicalName))
             {
                 // The domain is the first segment of the canonical name, e.g.
                 // "dom.local/Users/Ann" gives "dom.local".
-                item.Domain = str5.Split(new char[] { '/' })[0];
+                item.Domain = canonicalName.Split(new char[] { '/' })[0];
             }
-            if (buffer.Length > 0)
+            if (sid.Length > 0)
             {
                 // Converts the binary SID to its string form. An empty buffer leaves SID empty.
-                SecurityIdentifier identifier = new SecurityIdentifier(buffer, 0);
+                SecurityIdentifier identifier = new SecurityIdentifier(sid, 0);
                 item.SID = identifier.ToString();
             }
             item.AccountType = acctType;
@@ -83,20 +83,20 @@ namespace Seagull.Security
 
         public static List<UserAccount> Find(string name)
         {
-            List<UserAccount> list = null;
+            List<UserAccount> accounts = null;
             // Results are ordered built-in accounts, then groups, then users.
-            List<UserAccount> collection = BuiltInAccountManager.Find(name);
-            List<UserAccount> list3 = FindGroupAccounts(name);
-            List<UserAccount> list4 = FindUserAccounts(name);
+            List<UserAccount> builtInAccounts = BuiltInAccountManager.Find(name);
+            List<UserAccount> groupAccounts = FindGroupAccounts(name);
+            List<UserAccount> userAccounts = FindUserAccounts(name);
             // Returns null, not an empty list, when no source finds anything.
-            if (((list3.Count > 0) || (list4.Count > 0)) || (collection.Count > 0))
+            if (((groupAccounts.Count > 0) || (userAccounts.Count > 0)) || (builtInAccounts.Count > 0))
             {
-                list = new List<UserAccount>();
-                list.AddRange(collection);
-                list.AddRange(list3);
-                list.AddRange(list4);
+                accounts = new List<UserAccount>();
+                accounts.AddRange(builtInAccounts);
+                accounts.AddRange(groupAccounts);
+                accounts.AddRange(userAccounts);
             }
-            return list;
+            return accounts;
         }
 
         private static List<UserAccount> FindComputers(string computerName)
@@ -221,14 +221,14 @@ namespace Seagull.Security
             return builder.ToString();
         }
 
-        private static string GetProperty(SearchResult searchResult, string PropertyName)
+        private static string GetProperty(SearchResult searchResult, string propertyName)
         {
-            if (!searchResult.Properties.Contains(PropertyName))
+            if (!searchResult.Properties.Contains(propertyName))
             {
                 return string.Empty;
             }
             // Only the first value of a multi-valued property is used.
-            return searchResult.Properties[PropertyName][0].ToString();
+            return searchResult.Properties[propertyName][0].ToString();
         }
     }
 }
