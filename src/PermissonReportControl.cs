@@ -266,7 +266,7 @@ namespace Seagull.Security
                         // The effective rights column shows an icon instead of a checkbox. The ids
                         // must already be registered by AddEffectiveRightsIcons. Any exception
                         // from setting the icon is swallowed, so the row keeps its previous icon.
-                        if (columnIndex == 5) //EffectiveRights
+                        if (columnIndex == ColumnIndex.EffectiveRights)
                         {
                             try
                             {
@@ -302,7 +302,7 @@ namespace Seagull.Security
             {
                 if (!row.GroupRow)
                 {
-                    row.Record[Seagull.Security.PermissonReportControl.ColumnIndex.EffectiveRights].Icon = 0;
+                    row.Record[ColumnIndex.EffectiveRights].Icon = 0;
                 }
             }
             _populate = true;
@@ -334,15 +334,15 @@ namespace Seagull.Security
 
             // The ids passed to Add are the ColumnIndex values read through get_Column and record
             // item indexes.
-            _columnActionCheckbox = this.reportControl.Columns.Add(0, string.Empty, 8, true);
-            _columnAction = this.reportControl.Columns.Add(1, Resources._Action, 180, true);
-            _columnApplication = this.reportControl.Columns.Add(2, Resources._Application, 5, true);
-            _columnAllowCheckbox = this.reportControl.Columns.Add(3, Resources._Allow, 30, true);
-            _columnDenyCheckbox = this.reportControl.Columns.Add(4, Resources._Deny, 30, true);
-            _effectiveRights = this.reportControl.Columns.Add(5, Resources._Allowed, 30, true);
+            _columnActionCheckbox = this.reportControl.Columns.Add(ColumnIndex.ActionCheckbox, string.Empty, 8, true);
+            _columnAction = this.reportControl.Columns.Add(ColumnIndex.Action, Resources._Action, _actionColumnWidth, true);
+            _columnApplication = this.reportControl.Columns.Add(ColumnIndex.Application, Resources._Application, 5, true);
+            _columnAllowCheckbox = this.reportControl.Columns.Add(ColumnIndex.AllowCheckbox, Resources._Allow, 30, true);
+            _columnDenyCheckbox = this.reportControl.Columns.Add(ColumnIndex.DenyCheckbox, Resources._Deny, 30, true);
+            _effectiveRights = this.reportControl.Columns.Add(ColumnIndex.EffectiveRights, Resources._Allowed, 30, true);
 
             // By default only action, allow and deny are visible. ShowColumn switches the others
-            // on, such as column 0 for single-checkbox mode.
+            // on, such as the action checkbox column for single-checkbox mode.
             _columnActionCheckbox.Visible = false;
             _columnAction.Visible = true;
             _columnApplication.Visible = false;
@@ -386,7 +386,7 @@ namespace Seagull.Security
                 ReportRecordItem group = record.AddItem(applicationStr);
                 // This group caption is the application name. GroupsOrder on the application
                 // column uses it to build one group per application. The context menu later reads
-                // the same text back from column 2.
+                // the same text back from the application column.
                 group.GroupCaption = applicationStr;
                 ReportRecordItem allowCheckbox = record.AddItem(string.Empty);
                 allowCheckbox.HasCheckbox = true;
@@ -516,30 +516,30 @@ namespace Seagull.Security
         {
             Bitmap iconAllow = Resources.OK1;
             Bitmap iconDeny = Resources.deny;
-            string file1 = Path.GetTempFileName();
-            string file2 = Path.GetTempFileName();
+            string allowIconFile = Path.GetTempFileName();
+            string denyIconFile = Path.GetTempFileName();
 
-            using (FileStream stream = new FileStream(file1, FileMode.OpenOrCreate))
+            using (FileStream stream = new FileStream(allowIconFile, FileMode.OpenOrCreate))
             {
                 iconAllow.Save(stream, ImageFormat.Bmp);
             }
-            using (FileStream stream = new FileStream(file2, FileMode.OpenOrCreate))
+            using (FileStream stream = new FileStream(denyIconFile, FileMode.OpenOrCreate))
             {
                 iconDeny.Save(stream, ImageFormat.Bmp);
             }
 
-            reportControl.Icons.LoadBitmap(file1, EffectiveRightsIcons.allowAction, XTPImageState.xtpImageNormal);
-            reportControl.Icons.LoadBitmap(file2, EffectiveRightsIcons.denyAction, XTPImageState.xtpImageNormal);
+            reportControl.Icons.LoadBitmap(allowIconFile, EffectiveRightsIcons.allowAction, XTPImageState.xtpImageNormal);
+            reportControl.Icons.LoadBitmap(denyIconFile, EffectiveRightsIcons.denyAction, XTPImageState.xtpImageNormal);
 
-            File.Delete(file1);
-            File.Delete(file2);
+            File.Delete(allowIconFile);
+            File.Delete(denyIconFile);
         }
 
         #endregion INITIALIZATION //////////////////////////////////////////////
 
         #region EVENT HANDLERS /////////////////////////////////////////////////
 
-        private void BaseReportControl_Load(object sender, EventArgs e)
+        private void PermissonReportControl_Load(object sender, EventArgs e)
         {
         }
 
@@ -589,12 +589,12 @@ namespace Seagull.Security
                                 // A group row has no record of its own. The application name is
                                 // therefore taken from the first child row.
                                 ReportRecord record = info.Row.Childs.get_Row(0).Record;
-                                SetupContextMenu((string)record[2].Value);
+                                SetupContextMenu((string)record[ColumnIndex.Application].Value);
                             }
                             else
                             {
                                 ReportRecord record = info.Row.Record;
-                                SetupContextMenu((string)record[2].Value);
+                                SetupContextMenu((string)record[ColumnIndex.Application].Value);
                             }
                             break;
                         default:
@@ -620,7 +620,7 @@ namespace Seagull.Security
 
         /// <summary>
         /// The full allow, deny, uncheck and reset menu appears only when both the allow and deny
-        /// columns are visible. Otherwise the single checkbox column 0 is used and only check and
+        /// columns are visible. Otherwise the single action checkbox column is used and only check and
         /// uncheck are offered. The application name is stored for the click handlers, and an empty
         /// name leaves out the per-application section.
         /// </summary>
@@ -629,7 +629,7 @@ namespace Seagull.Security
             this.contextMenu.Items.Clear();
             _application = application;
 
-            if (this.reportControl.Columns.get_Column(3).Visible && this.reportControl.Columns.get_Column(4).Visible)
+            if (this.reportControl.Columns.get_Column(ColumnIndex.AllowCheckbox).Visible && this.reportControl.Columns.get_Column(ColumnIndex.DenyCheckbox).Visible)
             {
                 if (!String.IsNullOrEmpty(application))
                 {
@@ -690,14 +690,14 @@ namespace Seagull.Security
 
             // With both columns shown, allowing everything also clears deny. This keeps the two
             // boxes exclusive, because SetPermissions does not run the link rules.
-            if (this.reportControl.Columns.get_Column(3).Visible && this.reportControl.Columns.get_Column(4).Visible)
+            if (this.reportControl.Columns.get_Column(ColumnIndex.AllowCheckbox).Visible && this.reportControl.Columns.get_Column(ColumnIndex.DenyCheckbox).Visible)
             {
-                SetPermissions(GetSecurityApplicationFromString(_application), UInt32.MaxValue, 3);
-                SetPermissions(GetSecurityApplicationFromString(_application), 0, 4);
+                SetPermissions(GetSecurityApplicationFromString(_application), UInt32.MaxValue, ColumnIndex.AllowCheckbox);
+                SetPermissions(GetSecurityApplicationFromString(_application), 0, ColumnIndex.DenyCheckbox);
             }
             else
             {
-                SetPermissions(GetSecurityApplicationFromString(_application), UInt32.MaxValue, 0);
+                SetPermissions(GetSecurityApplicationFromString(_application), UInt32.MaxValue, ColumnIndex.ActionCheckbox);
             }
 
             // Listeners are told once for the whole batch, and then the rows marked by
@@ -713,14 +713,14 @@ namespace Seagull.Security
         {
             foreach (SecurityApplication application in Enum.GetValues(typeof(SecurityApplication)))
             {
-                if (this.reportControl.Columns.get_Column(3).Visible && this.reportControl.Columns.get_Column(4).Visible)
+                if (this.reportControl.Columns.get_Column(ColumnIndex.AllowCheckbox).Visible && this.reportControl.Columns.get_Column(ColumnIndex.DenyCheckbox).Visible)
                 {
-                    SetPermissions(application, UInt32.MaxValue, 3);
-                    SetPermissions(application, 0, 4);
+                    SetPermissions(application, UInt32.MaxValue, ColumnIndex.AllowCheckbox);
+                    SetPermissions(application, 0, ColumnIndex.DenyCheckbox);
                 }
                 else
                 {
-                    SetPermissions(application, UInt32.MaxValue, 0);
+                    SetPermissions(application, UInt32.MaxValue, ColumnIndex.ActionCheckbox);
                 }
             }
 
@@ -734,22 +734,22 @@ namespace Seagull.Security
             {
                 return;
             }
-            SetPermissions(GetSecurityApplicationFromString(_application), UInt32.MaxValue, 4);
-            SetPermissions(GetSecurityApplicationFromString(_application), 0, 3);
+            SetPermissions(GetSecurityApplicationFromString(_application), UInt32.MaxValue, ColumnIndex.DenyCheckbox);
+            SetPermissions(GetSecurityApplicationFromString(_application), 0, ColumnIndex.AllowCheckbox);
             this.ItemChecked(this, null);
             Populate();
         }
 
         /// <summary>
         /// Deny items are added to the menu only when both allow and deny columns are visible, so
-        /// columns 3 and 4 are used without checking.
+        /// both columns are used without checking.
         /// </summary>
         private void DenyAll(object sender, EventArgs ev)
         {
             foreach (SecurityApplication application in Enum.GetValues(typeof(SecurityApplication)))
             {
-                SetPermissions(application, UInt32.MaxValue, 4);
-                SetPermissions(application, 0, 3);
+                SetPermissions(application, UInt32.MaxValue, ColumnIndex.DenyCheckbox);
+                SetPermissions(application, 0, ColumnIndex.AllowCheckbox);
             }
             this.ItemChecked(this, null);
             Populate();
@@ -762,14 +762,14 @@ namespace Seagull.Security
                 return;
             }
 
-            if (this.reportControl.Columns.get_Column(3).Visible && this.reportControl.Columns.get_Column(4).Visible)
+            if (this.reportControl.Columns.get_Column(ColumnIndex.AllowCheckbox).Visible && this.reportControl.Columns.get_Column(ColumnIndex.DenyCheckbox).Visible)
             {
-                SetPermissions(GetSecurityApplicationFromString(_application), 0, 4);
-                SetPermissions(GetSecurityApplicationFromString(_application), 0, 3);
+                SetPermissions(GetSecurityApplicationFromString(_application), 0, ColumnIndex.DenyCheckbox);
+                SetPermissions(GetSecurityApplicationFromString(_application), 0, ColumnIndex.AllowCheckbox);
             }
             else
             {
-                SetPermissions(GetSecurityApplicationFromString(_application), 0, 0);
+                SetPermissions(GetSecurityApplicationFromString(_application), 0, ColumnIndex.ActionCheckbox);
             }
 
             this.ItemChecked(this, null);
@@ -780,14 +780,14 @@ namespace Seagull.Security
         {
             foreach (SecurityApplication application in Enum.GetValues(typeof(SecurityApplication)))
             {
-                if (this.reportControl.Columns.get_Column(3).Visible && this.reportControl.Columns.get_Column(4).Visible)
+                if (this.reportControl.Columns.get_Column(ColumnIndex.AllowCheckbox).Visible && this.reportControl.Columns.get_Column(ColumnIndex.DenyCheckbox).Visible)
                 {
-                    SetPermissions(application, 0, 4);
-                    SetPermissions(application, 0, 3);
+                    SetPermissions(application, 0, ColumnIndex.DenyCheckbox);
+                    SetPermissions(application, 0, ColumnIndex.AllowCheckbox);
                 }
                 else
                 {
-                    SetPermissions(application, 0, 0);
+                    SetPermissions(application, 0, ColumnIndex.ActionCheckbox);
                 }
             }
 
@@ -806,8 +806,8 @@ namespace Seagull.Security
             UInt32 permissions = SecurityPermissions.GetDefaultApplicationPermissions(application);
 
             // Defaults are applied to the allow column and all deny boxes are cleared.
-            SetPermissions(application, permissions, 3);
-            SetPermissions(application, 0, 4);
+            SetPermissions(application, permissions, ColumnIndex.AllowCheckbox);
+            SetPermissions(application, 0, ColumnIndex.DenyCheckbox);
 
             this.ItemChecked(this, null);
             Populate();
@@ -819,8 +819,8 @@ namespace Seagull.Security
             {
                 UInt32 permissions = SecurityPermissions.GetDefaultApplicationPermissions(application);
 
-                SetPermissions(application, permissions, 3);
-                SetPermissions(application, 0, 4);
+                SetPermissions(application, permissions, ColumnIndex.AllowCheckbox);
+                SetPermissions(application, 0, ColumnIndex.DenyCheckbox);
             }
 
             this.ItemChecked(this, null);
@@ -890,7 +890,7 @@ namespace Seagull.Security
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.Controls.Add(this.reportControl);
             this.Name = "PermissonReportControl";
-            this.Load += new System.EventHandler(this.BaseReportControl_Load);
+            this.Load += new System.EventHandler(this.PermissonReportControl_Load);
             ((System.ComponentModel.ISupportInitialize)(this.reportControl)).EndInit();
             this.ResumeLayout(false);
         }

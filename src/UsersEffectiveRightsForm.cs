@@ -49,10 +49,10 @@ namespace Seagull.Security
 		{
 			InitializeComponent();
 			_securityMan = securityManager;
-			this.effectiveRightsReportControl.ShowColumn(0, false);
-			this.effectiveRightsReportControl.ShowColumn(3, false);
-			this.effectiveRightsReportControl.ShowColumn(4, false);
-			this.effectiveRightsReportControl.ShowColumn(5, true);
+			this.effectiveRightsReportControl.ShowColumn(PermissonReportControl.ColumnIndex.ActionCheckbox, false);
+			this.effectiveRightsReportControl.ShowColumn(PermissonReportControl.ColumnIndex.AllowCheckbox, false);
+			this.effectiveRightsReportControl.ShowColumn(PermissonReportControl.ColumnIndex.DenyCheckbox, false);
+			this.effectiveRightsReportControl.ShowColumn(PermissonReportControl.ColumnIndex.EffectiveRights, true);
             this.effectiveRightsReportControl.ShowContextMenu=false;
             this.effectiveRightsReportControl.AddEffectiveRightsIcons();
 			this.effectiveRightsReportControl.InitializeReport();
@@ -152,7 +152,7 @@ namespace Seagull.Security
 			{
 				groupUserNameComboBox.SelectedIndex = groupUserNameComboBox.Items.IndexOf(GroupOrUserName);
 			}
-			this.effectiveRightsReportControl.ReadOnlyActionBoxes(3);
+			this.effectiveRightsReportControl.ReadOnlyActionBoxes(PermissonReportControl.ColumnIndex.AllowCheckbox);
 		}
 
 		private void LoadEffectivePermissionsForUser(string user)
@@ -187,7 +187,7 @@ namespace Seagull.Security
 
                 foreach (SecurityApplication securityApplication in permissionsDict.Keys)
 				{
-                    effectiveRightsReportControl.SetPermissions(securityApplication, permissionsDict[securityApplication], 5);
+                    effectiveRightsReportControl.SetPermissions(securityApplication, permissionsDict[securityApplication], PermissonReportControl.ColumnIndex.EffectiveRights);
 				}
                 effectiveRightsReportControl.Populate();
 			}
@@ -238,7 +238,7 @@ namespace Seagull.Security
 
 			AddSecurityGroupForm addSecurityGroupForm = new AddSecurityGroupForm();
 			addSecurityGroupForm.MultiSelect = false;
-			addSecurityGroupForm.SetTitle(Seagull.Security.Properties.Resources.SelectUser);
+			addSecurityGroupForm.SetTitle(Resources.SelectUser);
 			addSecurityGroupForm.SetDescription(Resources.SelectUserDescription);
 			if (addSecurityGroupForm.ShowDialog(this) == DialogResult.OK)
 			{
@@ -272,7 +272,7 @@ namespace Seagull.Security
 		/// unchanged for more than 0.5 s, so an edit at t=0 reloads on the tick near 0.525 s. A
 		/// zero stamp means no edit is pending.
 		/// </summary>
-		private void timer1_Tick(object sender, EventArgs e)
+		private void selectUserTimer_Tick(object sender, EventArgs e)
 		{
 			if (_lastTextChange == 0)
 			{
@@ -414,7 +414,7 @@ namespace Seagull.Security
 			// selectUserTimer
 			// 
 			this.selectUserTimer.Interval = 75;
-			this.selectUserTimer.Tick += new System.EventHandler(this.timer1_Tick);
+			this.selectUserTimer.Tick += new System.EventHandler(this.selectUserTimer_Tick);
 			// 
 			// UsersEffectiveRightsForm
 			// 
