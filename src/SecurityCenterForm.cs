@@ -59,7 +59,7 @@ namespace Seagull.Security
             this.loggingPage.Modified += new ModifiedEventHandler(this.page_Modified);
             this.digitalSignaturePage.Modified += new ModifiedEventHandler(this.page_Modified);
             this.encryptionPage.Modified += new ModifiedEventHandler(this.page_Modified);
-            this.Icon = Seagull.Security.Properties.Resources.SecurityCenterIcon;
+            this.Icon = Resources.SecurityCenterIcon;
             // Baseline for change detection. OnModified rehashes _xmlDoc, so page edits are seen
             // only if they change this same document.
             this._oldHashCode = this._xmlDoc.ToString().GetHashCode();
@@ -125,7 +125,7 @@ namespace Seagull.Security
             }
         }
 
-        private void ConfigurationForm_Load(object sender, EventArgs e)
+        private void SecurityCenterForm_Load(object sender, EventArgs e)
         {
             // Unlicensed tabs are removed. A trial without encryption keeps its tab but shows an
             // activation message in place of the page.
@@ -143,7 +143,7 @@ namespace Seagull.Security
                 {
                     this.tabEncryption.Controls.Remove(this.encryptionPage);
                     this.tabEncryption.Controls.Add(this.unlicensedFeaturePage);
-                    this.unlicensedFeaturePage.Message = Seagull.Security.Properties.Resources.ActivationRequired;
+                    this.unlicensedFeaturePage.Message = Resources.ActivationRequired;
                 }
                 else
                 {
@@ -160,7 +160,7 @@ namespace Seagull.Security
                 if (!this._reloadLocalXml.HasValue)
                 {
                     // Set only on the first load, from the storage method in the document.
-                    this._reloadLocalXml = new bool?(this._xmlDoc.SecurityStorage.Method == "Local");
+                    this._reloadLocalXml = this._xmlDoc.SecurityStorage.Method == "Local";
                 }
             }
             // Initial comparison against the baseline, so Apply starts disabled when nothing
@@ -190,12 +190,12 @@ namespace Seagull.Security
                     // and the change pending.
                     this.buttonApply.Enabled = false;
                     this._oldHashCode = this._newHashCode;
-                    this._reloadLocalXml = new bool?(this._xmlDoc.SecurityStorage.Method == "Local");
+                    this._reloadLocalXml = this._xmlDoc.SecurityStorage.Method == "Local";
                 }
                 catch (Exception exception)
                 {
                     // The error is shown and not rethrown.
-                    SecurityMessage.Show(SecurityMessage.MsgNum.ErrorOnApply, new string[] { exception.Message });
+                    SecurityMessage.Show(SecurityMessage.MsgNum.ErrorOnApply, exception.Message);
                 }
             }
         }
@@ -304,7 +304,7 @@ namespace Seagull.Security
             base.AutoScaleMode = AutoScaleMode.Font;
             base.Controls.Add(this.BaseTableLayout);
             base.Name = "SecurityCenterForm";
-            base.Load += new EventHandler(this.ConfigurationForm_Load);
+            base.Load += new EventHandler(this.SecurityCenterForm_Load);
             this.BaseTableLayout.ResumeLayout(false);
             this.LayoutPanel.ResumeLayout(false);
             this.layoutPanelModifySecurityStorage.ResumeLayout(false);
@@ -326,7 +326,7 @@ namespace Seagull.Security
         public void LoadSecurityXmlDoc(SecurityXmlDoc xmlDoc)
         {
             this._xmlDoc = xmlDoc;
-            this.ConfigurationForm_Load(null, null);
+            this.SecurityCenterForm_Load(null, null);
         }
 
         private void OnModified()
@@ -348,8 +348,7 @@ namespace Seagull.Security
         {
             get
             {
-                bool? nullable2 = this._reloadLocalXml;
-                return ((nullable2.GetValueOrDefault(false) && (nullable2 != null)) ? true : false);
+                return this._reloadLocalXml.GetValueOrDefault(false);
             }
         }
     }
