@@ -105,7 +105,7 @@ namespace Seagull.Security
                 bits = GetCachedPermission(app, user);
                 // A user not present in the cache triggers a name lookup, which is then cached
                 // with SIDUser false so the poller recomputes it by name.
-                hasPermission = ((bits & permissionBits) != 0) ? true : false;
+                hasPermission = (bits & permissionBits) != 0;
             }
             else
             {
@@ -116,7 +116,7 @@ namespace Seagull.Security
                     bits = sd.GetEffectiveRightsForUserName(user);
                     AddCachedPermission(app, user, bits, false);
                 }
-                hasPermission = ((bits & permissionBits) != 0) ? true : false;
+                hasPermission = (bits & permissionBits) != 0;
             }
             return hasPermission;
         }
@@ -133,7 +133,7 @@ namespace Seagull.Security
             if (contains)
             {
                 bits = GetCachedPermission(app, userSID);
-                hasPermission = ((bits & permissionBits) != 0) ? true : false;
+                hasPermission = (bits & permissionBits) != 0;
             }
             else
             {
@@ -144,7 +144,7 @@ namespace Seagull.Security
                     bits = sd.GetEffectiveRightsForUserSID(userSID);
                     AddCachedPermission(app, userSID, bits, true);
                 }
-                hasPermission = ((bits & permissionBits) != 0) ? true : false;
+                hasPermission = (bits & permissionBits) != 0;
             }
             return hasPermission;
         }

@@ -217,14 +217,14 @@ namespace Seagull.Security
 			if (string.IsNullOrEmpty(_initialSharedFileDir))
 			{
 				// Falls back to the local file's folder when no folder has been saved.
-				_initialSharedFileDir = System.IO.Path.GetDirectoryName(StorageManager.LocalFile);
+				_initialSharedFileDir = Path.GetDirectoryName(StorageManager.LocalFile);
 			}
             openFileDialog.InitialDirectory = _initialSharedFileDir;
             if (openFileDialog.ShowDialog() == DialogResult.OK)
             {
             	// Reads the folder from the process current directory, which OpenFileDialog
             	// changes to the chosen folder unless RestoreDirectory is set.
-            	_initialSharedFileDir = System.IO.Directory.GetCurrentDirectory();
+            	_initialSharedFileDir = Directory.GetCurrentDirectory();
             	key.SetValue("Shared File Directory", _initialSharedFileDir);
                 textBoxSharedFileName.Text = openFileDialog.FileName;
             }
@@ -256,10 +256,9 @@ namespace Seagull.Security
 
 		private bool ValidateSettings()
 		{
-			bool valid = false;
 			// The checks may touch the file system or the database, hence the wait cursor.
 			Cursor.Current = Cursors.WaitCursor;
-			valid = ValidateSharedFile() && ValidateDatabase();
+			bool valid = ValidateSharedFile() && ValidateDatabase();
 			Cursor.Current = Cursors.Default;
 			return valid;
 		}
@@ -327,9 +326,8 @@ namespace Seagull.Security
 				// dialog open.
 				if (fileInfo.Length > 0)
 				{
-					SecurityXmlDoc doc = null;
 					string msg = null;
-					doc = StorageManager.GetSecurityXmlFile(fileName, ref msg);
+					SecurityXmlDoc doc = StorageManager.GetSecurityXmlFile(fileName, ref msg);
 					if (doc == null)
 					{
 	                    SecurityMessage.Show(SecurityMessage.MsgNum.MSG1002, msg);
@@ -381,8 +379,7 @@ namespace Seagull.Security
 						SecurityMessage.Show(SecurityMessage.MsgNum.MSG1009);
 						return true;
 					}
-					SecurityXmlDoc doc = null;
-					doc = SystemDatabase.GetSecurityXmlDocument(ref msg);
+					SecurityXmlDoc doc = SystemDatabase.GetSecurityXmlDocument(ref msg);
                     if (doc == null)
                     {
 	                    SecurityMessage.Show(SecurityMessage.MsgNum.MSG1010, msg);
