@@ -137,13 +137,13 @@ namespace Seagull.Security.Tests
         [Fact]
         public void SingleCheckboxModeOffersCheckAndUncheckOnly()
         {
-            _control.ShowColumn(0, true);
-            _control.ShowColumn(3, false);
-            _control.ShowColumn(4, false);
+            _control.ShowColumn(PermissonReportControl.ColumnIndex.ActionCheckbox, true);
+            _control.ShowColumn(Allow, false);
+            _control.ShowColumn(Deny, false);
             List<string> texts = Menu(GroupY("Printing"), "Printing only", "&Check All");
             Assert.Equal(new[] { "Printing only", "&Check All", "&Uncheck All", "", "All applications", "&Check All", "&Uncheck All" }, texts);
-            Assert.Equal(3u, Get(SecurityApplication.Printing, 0));
-            Assert.Equal(0u, Get(SecurityApplication.Designer, 0));
+            Assert.Equal(3u, Get(SecurityApplication.Printing, PermissonReportControl.ColumnIndex.ActionCheckbox));
+            Assert.Equal(0u, Get(SecurityApplication.Designer, PermissonReportControl.ColumnIndex.ActionCheckbox));
         }
 
         [Fact]
